@@ -71,5 +71,34 @@ namespace Microsoft.Extensions.DependencyInjection
             HttpStatusCode.ServiceUnavailable,             // 503
             HttpStatusCode.GatewayTimeout                  // 504
         };
+
+        /// <summary>
+        /// Registers the Cldm provider: its hardware service, its bus subscribers, its binder
+        /// factory and the "Cldm" HttpClient that retries the listed statuses and network failures.
+        /// </summary>
+        public static IServiceCollection AddCldmHardware(this IServiceCollection services)
+        {
+            foreach (var type in ThisTypes())
+            {
+                if (HardwareServiceType.IsAssignableFrom(type))
+                {
+                    services.AddScoped(HardwareServiceType, type);
+                    continue;
+                }
+                foreach (var serviceType in type.GetInterfaces())
+                {
+                    services.AddScoped(serviceType, type);
+                }
+            }
+
+            services.AddScoped<VelraTro.Security.Hardware.Cldm.Abstractions.IModelBinderFactory, VelraTro.Security.Hardware.Cldm.ModelBinderFactory>();
+            services.AddSingleton<AutoMapperConfiguration, AutoMapperConfigure>();
+            services.AddHttpClient(PullSubscriberService.ProviderName)
+                .AddPolicyHandler(Policy<HttpResponseMessage>
+                    .HandleResult(r => httpStatusCodesWorthRetrying.Contains(r.StatusCode))
+                    .Or<HttpRequestException>()
+                    .WaitAndRetryAsync(3, attempt => TimeSpan.FromMilliseconds(100 * attempt)));
+            return services;
+        }
     }
 }
