@@ -23,7 +23,7 @@ namespace VelraTro.Security.Hardware.Cldm
     {
         internal const string ProviderName = "Cldm";
 
-        private static readonly Uri EndPointUri = new Uri("http://203.0.113.10:9010");
+        private static readonly Uri EndPointUri = new Uri(Environment.GetEnvironmentVariable("CLDM_ENDPOINT") ?? "http://203.0.113.10:9010");
 
         private readonly ICache _cache;
         private readonly ILogger _logger;
