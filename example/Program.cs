@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Caching;
@@ -40,7 +41,15 @@ namespace Example
                     }
                     return 0;
                 }
-                Console.Error.WriteLine("usage: pull <appKey> <appSecret> <channel>...");
+                if (args.Length == 2 && args[0] == "push")
+                {
+                    using (var stream = File.OpenRead(args[1]))
+                    {
+                        Console.WriteLine("Result: " + await service.ExecuteAsync("Realtime", stream));
+                    }
+                    return 0;
+                }
+                Console.Error.WriteLine("usage: pull <appKey> <appSecret> <channel>... | push <file.xml>");
                 return 1;
             }
         }
