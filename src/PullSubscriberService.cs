@@ -34,13 +34,13 @@ namespace VelraTro.Security.Hardware.Cldm
         #region 缓存键
 
         /// <summary>
-        /// The token is cached under one fixed key, not keyed per AppKey. Every channel therefore
-        /// shares whichever token was cached first.
+        /// The token is cached per AppKey, so each account keeps its own token. Example: AppKey
+        /// "demo-key" becomes "...Token:demo-key".
         /// </summary>
-        private readonly string TOKEN_CACHE_KEY = "VelraTro.Security.Hardware.Cldm:Token";
+        private readonly string TOKEN_CACHE_KEY_FORMAT = "VelraTro.Security.Hardware.Cldm:Token:{0}";
         /// <summary>
-        /// This key is per channel and holds the time of the last alert seen. Example: channel "S1"
-        /// becomes "...LastQueryPositionTime:S1".
+        /// This key is per channel and holds the end of the last alert window queried. Example:
+        /// channel "S1" becomes "...LastQueryPositionTime:S1".
         /// </summary>
         private readonly string LQPT_CACHE_KEY_FORMAT = "VelraTro.Security.Hardware.Cldm.LastQueryPositionTime:{0}";
 
@@ -114,8 +114,9 @@ namespace VelraTro.Security.Hardware.Cldm
 
                         AlertResponse alertRes = null;
                         var cacheKey = string.Format(LQPT_CACHE_KEY_FORMAT, request.Channel);
-                        // On the first poll of a channel nothing is cached yet, so the stored time
-                        // is used as the lower bound of the alert window.
+                        // The window starts where the last one ended. On the first poll of a
+                        // channel nothing is cached yet, so it starts now and older alerts are not
+                        // read.
                         var lastQueryTime = await _cache.RetrieveAsync<DateTime>(cacheKey);
 
                         using (var client = _httpClientFactory.CreateClient(ProviderName))
@@ -125,8 +126,8 @@ namespace VelraTro.Security.Hardware.Cldm
                                 EndPointBaseUri = EndPointUri,
                                 AccessToken = token,
                                 SensorId = new List<string> { request.Channel },
-                                FromTime = lastQueryTime,
-                                ToTime = DateTime.Now,
+                                FromTime = lastQueryTime == default ? now : lastQueryTime,
+                                ToTime = now,
                                 Logger = _logger,
                                 Service = _provider
                             });
@@ -140,12 +141,10 @@ namespace VelraTro.Security.Hardware.Cldm
                                 // The vendor's alert Type is cast straight to LevelOfRisk. The two
                                 // numbering schemes must match.
                                 item.LevelOfRisk = (LevelOfRisk)alertItem.Type;
-
-                                // The cursor moves to the alert's own time, not to now. The next
-                                // window therefore starts at that alert, and the same alert can be
-                                // returned again.
-                                await _cache.StoreAsync<DateTime>(cacheKey, alertItem.Time);
                             }
+
+                            // The cursor moves to the end of this window, so an alert is read once.
+                            await _cache.StoreAsync<DateTime>(cacheKey, now);
                         }
 
                         GetStatusResponse statusRes = null;
@@ -213,7 +212,8 @@ namespace VelraTro.Security.Hardware.Cldm
 
         private async Task<string> GetTokenAsync(string appKey, string appSecret)
         {
-            var token = await _cache.RetrieveAsync<string>(TOKEN_CACHE_KEY);
+            var tokenCacheKey = string.Format(TOKEN_CACHE_KEY_FORMAT, appKey);
+            var token = await _cache.RetrieveAsync<string>(tokenCacheKey);
             if (string.IsNullOrWhiteSpace(token))
             {
                 TokenResponse res = null;
@@ -243,7 +243,7 @@ namespace VelraTro.Security.Hardware.Cldm
                         var th = TimeSpan.FromHours(12);
                         if (ts > th)
                         {
-                            await _cache.StoreAsync(TOKEN_CACHE_KEY, token, Caching.ExpirationMode.LazyExpiration, ts - th);
+                            await _cache.StoreAsync(tokenCacheKey, token, Caching.ExpirationMode.LazyExpiration, ts - th);
                         }
                     }
                     else

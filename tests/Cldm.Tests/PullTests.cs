@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using CldmServer;
 using Microsoft.AspNetCore.Builder;
@@ -36,11 +37,11 @@ namespace Cldm.Tests
 
     public class PullTests : IClassFixture<VendorServerFixture>
     {
-        private static Task PullAsync(IServiceProvider provider, string channel, string appSecret = "demo-secret")
+        private static Task PullAsync(IServiceProvider provider, string channel, string appSecret = "demo-secret", string appKey = "demo-key")
         {
             return provider.WireRopeService().PullDataAsync(new PullDataRequest
             {
-                AppKey = "demo-key",
+                AppKey = appKey,
                 AppSecret = appSecret,
                 Channel = channel
             });
@@ -58,7 +59,8 @@ namespace Cldm.Tests
             Assert.Equal("S1", item.Channel);
             Assert.Equal(3.25m, item.DamageValue);
             Assert.Equal(120.5m, item.Position);
-            Assert.Equal(LevelOfRisk.Level2, item.LevelOfRisk);
+            // The first poll reads no alert from before it: S1's alerts are older.
+            Assert.Equal(LevelOfRisk.Level0, item.LevelOfRisk);
             Assert.Equal(5230.75m, item.RunningDistance);
             Assert.Equal(1, item.Status);
         }
@@ -88,21 +90,24 @@ namespace Cldm.Tests
         }
 
         [Fact]
-        public async Task CacheKeepsTheTokenAndTheAlertCursor()
+        public async Task CacheKeepsEachAccountsTokenAndTheAlertCursor()
         {
             var handle = new RecordingHandle();
             using (var provider = TestHost.Build(handle))
             {
+                // An earlier poll ended its window on 1 December, before S1's alert of 5 December.
+                await provider.GetRequiredService<ICache>()
+                    .StoreAsync("VelraTro.Security.Hardware.Cldm.LastQueryPositionTime:S1", new DateTime(2026, 12, 1));
                 await PullAsync(provider, "S1");
-                var cursor = await provider.GetRequiredService<ICache>()
-                    .RetrieveAsync<DateTime>("VelraTro.Security.Hardware.Cldm.LastQueryPositionTime:S1");
-                Assert.Equal(new DateTime(2026, 12, 5, 14, 0, 0), cursor);
+                await PullAsync(provider, "S1");
 
-                // A day-long token is cached, so a wrong secret asks for no new one; S2 is offline.
+                // A day-long token is cached per AppKey, so a wrong secret asks for no new one and
+                // another account must get its own; S2 is offline.
                 await PullAsync(provider, "S2", "wrong-secret");
+                await PullAsync(provider, "S1", "other-secret", "other-key");
             }
-            Assert.Equal(2, handle.Items.Count);
-            Assert.Equal(0, handle.Items[1].Status);
+            Assert.Equal(new[] { LevelOfRisk.Level2, LevelOfRisk.Level0, LevelOfRisk.Level0 }, handle.Items.Select(i => i.LevelOfRisk));
+            Assert.Equal(0, handle.Items[2].Status);
         }
     }
 }
