@@ -192,7 +192,7 @@ namespace VelraTro.Security.Hardware.Cldm
         /// <param name="item"></param>
         /// <returns></returns>
         [CapSubscribe("WriteWireRopeRealtimeByCldm")]
-        public async Task WriteeWireRopeRealtimeAsync(WireRopeItem item)
+        public async Task WriteWireRopeRealtimeAsync(WireRopeItem item)
         {
             // A false result is thrown as an exception so that the bus handler fails rather than
             // silently dropping the write.

@@ -85,7 +85,7 @@ namespace Cldm.Tests
             using (var provider = TestHost.Build(handle))
             {
                 var subscriber = (PullSubscriberService)provider.GetRequiredService<IPullSubscriberServicee>();
-                await Assert.ThrowsAsync<FailException>(() => subscriber.WriteeWireRopeRealtimeAsync(new WireRopeItem { Channel = "S1" }));
+                await Assert.ThrowsAsync<FailException>(() => subscriber.WriteWireRopeRealtimeAsync(new WireRopeItem { Channel = "S1" }));
             }
         }
 
