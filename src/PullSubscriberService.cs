@@ -42,7 +42,7 @@ namespace VelraTro.Security.Hardware.Cldm
         /// This key is per channel and holds the end of the last alert window queried. Example:
         /// channel "S1" becomes "...LastQueryPositionTime:S1".
         /// </summary>
-        private readonly string LQPT_CACHE_KEY_FORMAT = "VelraTro.Security.Hardware.Cldm.LastQueryPositionTime:{0}";
+        private readonly string LAST_QUERY_TIME_CACHE_KEY_FORMAT = "VelraTro.Security.Hardware.Cldm.LastQueryPositionTime:{0}";
 
         #endregion 缓存键
 
@@ -113,7 +113,7 @@ namespace VelraTro.Security.Hardware.Cldm
                         };
 
                         AlertResponse alertRes = null;
-                        var cacheKey = string.Format(LQPT_CACHE_KEY_FORMAT, request.Channel);
+                        var cacheKey = string.Format(LAST_QUERY_TIME_CACHE_KEY_FORMAT, request.Channel);
                         // The window starts where the last one ended. On the first poll of a
                         // channel nothing is cached yet, so it starts now and older alerts are not
                         // read.
